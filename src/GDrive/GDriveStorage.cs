@@ -19,6 +19,11 @@ namespace DORDANOR.GDrive
     public class GDriveStorage : IStorage<GDriveItem>
     {
         /// <summary>
+        /// Gets or sets the BaseUrl that every request starts from
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://www.googleapis.com";
+
+        /// <summary>
         /// The getQuery
         /// </summary>
         /// <returns>The <see cref="HttpClient"/></returns>
@@ -102,7 +107,7 @@ namespace DORDANOR.GDrive
                 new KeyValuePair<string, string>("grant_type", "refresh_token")
             });
             var dte = DateTime.UtcNow;
-            var response = tokenClient.PostAsync("https://www.googleapis.com/oauth2/v4/token", tokenContent).Result;
+            var response = tokenClient.PostAsync(BaseUrl + "/oauth2/v4/token", tokenContent).Result;
             response.EnsureResponse();
             var gtoken = JsonConvert.DeserializeObject<GDriveToken>(response.Content.ReadAsStringAsync().Result);
             gtoken.IssueDate = dte;
@@ -117,7 +122,7 @@ namespace DORDANOR.GDrive
         public GDriveItem Create(GDriveItem item)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files");
             var content = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             var response = client.PostAsync(url.ToString(), content).Result;
@@ -134,7 +139,7 @@ namespace DORDANOR.GDrive
         public GDriveItem Create(GDriveItem item, Stream stream)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/upload/drive/v3/files?uploadType=multipart");
+            var url = new StringBuilder(BaseUrl + "/upload/drive/v3/files?uploadType=multipart");
             var content = new MultipartContent("related");
             var ctnt = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
             ctnt.Headers.ContentType = new MediaTypeHeaderValue("application/json");
@@ -152,7 +157,7 @@ namespace DORDANOR.GDrive
         public void Delete(string uniqueItem)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files/");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             var response = client.DeleteAsync(url.ToString()).Result;
             response.EnsureResponse();
@@ -166,7 +171,7 @@ namespace DORDANOR.GDrive
         public Stream Download(string uniqueItem)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files/");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             url.Append("?alt=media");
             return client.GetStreamAsync(url.ToString()).Result;
@@ -181,7 +186,7 @@ namespace DORDANOR.GDrive
         public Stream Export(string uniqueItem, string mimeType)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files/");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             url.Append("/export");
             url.Append("?alt=media");
@@ -207,7 +212,7 @@ namespace DORDANOR.GDrive
         public GDriveItem Get(string uniqueItem)
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files/");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             var response = client.GetStringAsync(url.ToString()).Result;
             if (string.IsNullOrWhiteSpace(response))
@@ -227,7 +232,7 @@ namespace DORDANOR.GDrive
         public IPagedList<GDriveItem> GetPaged(string filter, string page = "0", int pageSize = 100)
         {
             var client = this.getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v3/files/?");
+            var url = new StringBuilder(BaseUrl + "/drive/v3/files/?");
             url.AppendFormat("pageSize={0}", pageSize);
             if (!string.IsNullOrEmpty(page))
             {
@@ -259,7 +264,7 @@ namespace DORDANOR.GDrive
         public StorageInfo Info()
         {
             var client = getQuery();
-            var url = new StringBuilder("https://www.googleapis.com/drive/v2/about");
+            var url = new StringBuilder(BaseUrl + "/drive/v2/about");
             var response = client.GetStringAsync(url.ToString()).Result;
             if (string.IsNullOrWhiteSpace(response))
             {
@@ -294,7 +299,7 @@ namespace DORDANOR.GDrive
         public GDriveItem Update(GDriveItem item)
         {
             var client = getQuery();
-            var url = new StringBuilder(string.Format("https://www.googleapis.com/drive/v3/files/{0}", item.Id));
+            var url = new StringBuilder(string.Format(BaseUrl + "/drive/v3/files/{0}", item.Id));
             var content = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             var response = client.PatchAsync(url.ToString(), content).Result;
@@ -321,7 +326,7 @@ namespace DORDANOR.GDrive
             fileInfo.Name = item.Name;
 
             var client = getQuery();
-            var url = new StringBuilder(string.Format("https://www.googleapis.com/upload/drive/v3/files/{0}?uploadType=media", item.Id));
+            var url = new StringBuilder(string.Format(BaseUrl + "/upload/drive/v3/files/{0}?uploadType=media", item.Id));
             var content = new StreamContent(stream);
             var response = client.PatchAsync(url.ToString(), content).Result;
             response.EnsureResponse();
