@@ -214,7 +214,13 @@ namespace DORDANOR.GDrive
             var client = getQuery();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
-            var response = client.GetStringAsync(url.ToString()).Result;
+            var message = client.GetAsync(url.ToString()).Result;
+            if (message.StatusCode == System.Net.HttpStatusCode.NotFound)
+            {
+                return null;
+            }
+            message.EnsureResponse();
+            var response = message.Content.ReadAsStringAsync().Result;
             if (string.IsNullOrWhiteSpace(response))
             {
                 return null;
