@@ -201,19 +201,24 @@ namespace GDriveStub
             {
                 return Error(404, "File not found: " + id);
             }
+            var document = (string)item["mimeType"] == "application/vnd.google-apps.document";
             if (method == "GET" && files.Groups[3].Success)
             {
-                if ((string)item["mimeType"] != "application/vnd.google-apps.document")
+                if (!document)
                 {
                     return Error(403, "Export only supports Docs Editors files.");
                 }
                 return request.QueryString["mimeType"] == "text/plain" ? (200, this._contents[id]) : Error(400, "The requested conversion is not supported.");
             }
+            if (method == "GET" && request.QueryString["alt"] == "media")
+            {
+                return document ? Error(403, "Only files with binary content can be downloaded. Use Export with Docs Editors files.") : (200, this._contents[id]);
+            }
             if (method == "GET")
             {
-                return request.QueryString["alt"] == "media" ? (200, this._contents[id]) : (200, item);
+                return (200, item);
             }
-            if (method == "PATCH" && upload)
+            if (method == "PATCH" && upload && request.QueryString["uploadType"] == "media")
             {
                 this._contents[id] = body;
                 return (200, item);
