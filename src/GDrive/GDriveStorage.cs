@@ -1,6 +1,7 @@
 namespace DORDANOR.GDrive
 {
     using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
     using System;
     using System.Collections.Generic;
@@ -306,7 +307,14 @@ namespace DORDANOR.GDrive
         {
             var client = getQuery();
             var url = new StringBuilder(string.Format(BaseUrl + "/drive/v3/files/{0}", item.Id));
-            var content = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
+            if (item.Parents.Any())
+            {
+                var parents = this.Get(item.Id)?.Parents ?? item.Parents;
+                url.AppendFormat("?addParents={0}&removeParents={1}", string.Join(",", item.Parents.Except(parents)), string.Join(",", parents.Except(item.Parents)));
+            }
+            var metadata = JObject.FromObject(item, JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }));
+            metadata.Remove("parents");
+            var content = new StringContent(metadata.ToString(Formatting.None), Encoding.UTF8);
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             var response = client.PatchAsync(url.ToString(), content).Result;
             response.EnsureResponse();

@@ -226,13 +226,20 @@ namespace GDriveStub
             if (method == "PATCH")
             {
                 var patch = JObject.Parse(Encoding.UTF8.GetString(body));
-                foreach (var field in new[] { "name", "mimeType", "parents" })
+                if (patch["parents"] != null)
+                {
+                    return Error(403, "The resource body includes fields which are not directly writable.");
+                }
+                foreach (var field in new[] { "name", "mimeType" })
                 {
                     if (patch[field] != null && patch[field].Type != JTokenType.Null)
                     {
                         item[field] = patch[field];
                     }
                 }
+                var removed = (request.QueryString["removeParents"] ?? string.Empty).Split(',');
+                var added = (request.QueryString["addParents"] ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries);
+                item["parents"] = new JArray(item["parents"].Values<string>().Except(removed).Concat(added).Distinct());
                 return (200, item);
             }
             if (method == "DELETE")
