@@ -25,10 +25,10 @@ namespace DORDANOR.GDrive
         public static string BaseUrl { get; set; } = "https://www.googleapis.com";
 
         /// <summary>
-        /// The getQuery
+        /// The CreateClient
         /// </summary>
         /// <returns>The <see cref="HttpClient"/></returns>
-        private HttpClient getQuery()
+        private HttpClient CreateClient()
         {
             return new HttpClient(this._contextHandler);
         }
@@ -122,7 +122,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="GDriveItem"/></returns>
         public GDriveItem Create(GDriveItem item)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files");
             var content = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
@@ -139,7 +139,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="GDriveItem"/></returns>
         public GDriveItem Create(GDriveItem item, Stream stream)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/upload/drive/v3/files?uploadType=multipart");
             var content = new MultipartContent("related");
             var ctnt = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
@@ -157,7 +157,7 @@ namespace DORDANOR.GDrive
         /// <param name="uniqueItem">The uniqueItem<see cref="string"/></param>
         public void Delete(string uniqueItem)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             var response = client.DeleteAsync(url.ToString()).Result;
@@ -171,7 +171,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="Stream"/></returns>
         public Stream Download(string uniqueItem)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             url.Append("?alt=media");
@@ -186,7 +186,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="Stream"/></returns>
         public Stream Export(string uniqueItem, string mimeType)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             url.Append("/export");
@@ -212,7 +212,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="GDriveItem"/></returns>
         public GDriveItem Get(string uniqueItem)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/");
             url.AppendFormat("{0}", uniqueItem);
             var message = client.GetAsync(url.ToString()).Result;
@@ -238,7 +238,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="IPagedList{GDriveItem}"/></returns>
         public IPagedList<GDriveItem> GetPaged(string filter, string page = "0", int pageSize = 100)
         {
-            var client = this.getQuery();
+            var client = this.CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v3/files/?");
             url.AppendFormat("pageSize={0}", pageSize);
             if (!string.IsNullOrEmpty(page))
@@ -270,7 +270,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="StorageInfo"/></returns>
         public StorageInfo Info()
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/drive/v2/about");
             var response = client.GetStringAsync(url.ToString()).Result;
             if (string.IsNullOrWhiteSpace(response))
@@ -305,7 +305,7 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="GDriveItem"/></returns>
         public GDriveItem Update(GDriveItem item)
         {
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(string.Format(BaseUrl + "/drive/v3/files/{0}", item.Id));
             if (item.Parents.Any())
             {
@@ -339,7 +339,7 @@ namespace DORDANOR.GDrive
             fileInfo.MimeType = item.MimeType;
             fileInfo.Name = item.Name;
 
-            var client = getQuery();
+            var client = CreateClient();
             var url = new StringBuilder(string.Format(BaseUrl + "/upload/drive/v3/files/{0}?uploadType=media", item.Id));
             var content = new StreamContent(stream);
             var response = client.PatchAsync(url.ToString(), content).Result;
