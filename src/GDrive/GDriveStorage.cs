@@ -107,11 +107,11 @@ namespace DORDANOR.GDrive
                 new KeyValuePair<string, string>("refresh_token", client.RefreshToken),
                 new KeyValuePair<string, string>("grant_type", "refresh_token")
             });
-            var dte = DateTime.UtcNow;
+            var issueDate = DateTime.UtcNow;
             var response = tokenClient.PostAsync(BaseUrl + "/oauth2/v4/token", tokenContent).Result;
             response.EnsureResponse();
             var gtoken = JsonConvert.DeserializeObject<GDriveToken>(response.Content.ReadAsStringAsync().Result);
-            gtoken.IssueDate = dte;
+            gtoken.IssueDate = issueDate;
             return gtoken;
         }
 
@@ -142,9 +142,9 @@ namespace DORDANOR.GDrive
             var client = CreateClient();
             var url = new StringBuilder(BaseUrl + "/upload/drive/v3/files?uploadType=multipart");
             var content = new MultipartContent("related");
-            var ctnt = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
-            ctnt.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-            content.Add(ctnt);
+            var metadata = new StringContent(JsonConvert.SerializeObject(item, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8);
+            metadata.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            content.Add(metadata);
             content.Add(new StreamContent(stream));
             var response = client.PostAsync(url.ToString(), content).Result;
             response.EnsureResponse();
