@@ -18,8 +18,7 @@ namespace DORDANOR.GDrive
         /// <param name="accessToken">The accessToken<see cref="string"/></param>
         public GDriveHandler(string accessToken)
         {
-            accessToken = accessToken ?? string.Empty;
-            this.AccessToken = accessToken;
+            this.AccessToken = accessToken ?? string.Empty;
         }
 
         /// <summary>

@@ -295,7 +295,7 @@ namespace DORDANOR.GDrive
             {
                 item.Parents = destination.Parents;
             }
-            item = Update(item);
+            this.Update(item);
         }
 
         /// <summary>
@@ -334,11 +334,6 @@ namespace DORDANOR.GDrive
         /// <returns>The <see cref="GDriveItem"/></returns>
         public GDriveItem Update(GDriveItem item, Stream stream)
         {
-            var fileInfo = new GDriveItem();
-            fileInfo.Id = item.Id;
-            fileInfo.MimeType = item.MimeType;
-            fileInfo.Name = item.Name;
-
             var client = CreateClient();
             var url = new StringBuilder(string.Format(BaseUrl + "/upload/drive/v3/files/{0}?uploadType=media", item.Id));
             var content = new StreamContent(stream);
