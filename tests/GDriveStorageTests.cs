@@ -9,7 +9,7 @@ namespace DORDANOR.GDrive.Tests
     using Xunit;
 
     /// <summary>
-    /// Defines the <see cref="GDriveStorageTests" />: each job of GDriveStorage against the stand-in server
+    /// Defines the <see cref="GDriveStorageTests" />: each public call of GDriveStorage against the stand-in server
     /// </summary>
     public class GDriveStorageTests : IClassFixture<StubFixture>
     {
